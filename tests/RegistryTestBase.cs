@@ -23,7 +23,8 @@ namespace ShurikenSupportTool.Tests
         {
             @"Software\SHARP", @"Software\Pensoft", @"Software\Adobe",
             @"Software\Classes\Word.Application", @"Software\Classes\Excel.Application",
-            @"Software\Classes\Powerpoint.Application", @"Software\Classes\CLSID"
+            @"Software\Classes\Powerpoint.Application", @"Software\Classes\CLSID\{Word.Application}",
+            @"Software\Classes\CLSID\{Excel.Application}", @"Software\Classes\CLSID\{Powerpoint.Application}"
         };
 
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
