@@ -13,15 +13,18 @@ namespace ShurikenSupportTool.Tests
     {
         private readonly NetworkChecker checker = new NetworkChecker();
 
+        private static bool IsIpv4(UnicastIPAddressInformation info)
+        {
+            return info.Address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(info.Address);
+        }
+
         /// <summary>
         /// An adapter of this machine that is up and has a non-loopback IPv4 address.
         /// </summary>
         private static readonly NetworkInterface Adapter = NetworkInterface.GetAllNetworkInterfaces().First(n =>
-            n.OperationalStatus == OperationalStatus.Up && n.GetIPProperties().UnicastAddresses.Any(a =>
-                a.Address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a.Address)));
+            n.OperationalStatus == OperationalStatus.Up && n.GetIPProperties().UnicastAddresses.Any(IsIpv4));
 
-        private static readonly IPAddress AdapterAddress = Adapter.GetIPProperties().UnicastAddresses.First(a =>
-            a.Address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a.Address)).Address;
+        private static readonly IPAddress AdapterAddress = Adapter.GetIPProperties().UnicastAddresses.First(IsIpv4).Address;
 
         private static int FreePort()
         {
@@ -32,22 +35,27 @@ namespace ShurikenSupportTool.Tests
             return port;
         }
 
+        private static void WhileListening(IPAddress address, int port, Action action)
+        {
+            TcpListener listener = new TcpListener(address, port);
+            listener.Start();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         /// <summary>
         /// A listener of this test process holds the port, so the check finds the wrong owner;
         /// with the port free it passes.
         /// </summary>
         private static void AssertFailsOnlyWhileListening(Func<bool> check, IPAddress address, int port)
         {
-            TcpListener listener = new TcpListener(address, port);
-            listener.Start();
-            try
-            {
-                Assert.False(check());
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            WhileListening(address, port, () => Assert.False(check()));
             Assert.True(check());
         }
 
@@ -92,16 +100,7 @@ namespace ShurikenSupportTool.Tests
             int port = FreePort();
             UseTdlFixedPort(Adapter.Name, port);
             SetUserValue(TdlKey, "IsAutoPortNumber", 1);
-            TcpListener listener = new TcpListener(AdapterAddress, port);
-            listener.Start();
-            try
-            {
-                Assert.True(checker.IsTdlPortEnabled());
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            WhileListening(AdapterAddress, port, () => Assert.True(checker.IsTdlPortEnabled()));
         }
 
         [Fact]
@@ -139,16 +138,7 @@ namespace ShurikenSupportTool.Tests
             string netstat = Path.Combine(Folder, "netstat.txt");
             string tasklist = Path.Combine(Folder, "tasklist.txt");
             int port = FreePort();
-            TcpListener listener = new TcpListener(AdapterAddress, port);
-            listener.Start();
-            try
-            {
-                Assert.True(checker.OutputNetstat(netstat));
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            WhileListening(AdapterAddress, port, () => Assert.True(checker.OutputNetstat(netstat)));
             Assert.Contains(AdapterAddress + ":" + port, File.ReadAllText(netstat));
 
             Assert.True(checker.OutputTaskList(tasklist));
