@@ -75,8 +75,9 @@ static void put_port(uint8_t field[4], unsigned port)
     field[1] = (uint8_t)port;
 }
 
-/* Reads every socket of /proc/net/tcp into rows; returns the count. */
-static size_t read_rows(row_t **rows)
+/* Reads every socket of /proc/net/tcp into rows, looking up owners only when with_owner is set;
+ * returns the count. */
+static size_t read_rows(row_t **rows, int with_owner)
 {
     FILE *in = fopen("/proc/net/tcp", "r");
     char line[512];
@@ -105,7 +106,7 @@ static size_t read_rows(row_t **rows)
         put_port(r->localPort, lp);
         r->remoteAddr = ra;
         put_port(r->remotePort, rp);
-        r->owningPid = inode != 0 ? owner_of(inode) : 0;
+        r->owningPid = with_owner && inode != 0 ? owner_of(inode) : 0;
     }
     fclose(in);
     return count;
@@ -119,7 +120,8 @@ uint32_t GetExtendedTcpTable(void *table, int32_t *size, int32_t sort, int32_t a
     (void)reserved;
     if (af != AF_INET_VALUE || cls != TCP_TABLE_OWNER_PID_ALL)
         return ERROR_NOT_SUPPORTED;
-    count = read_rows(&rows);
+    /* A size query needs only the count, so it skips the scan of /proc for owners. */
+    count = read_rows(&rows, table != NULL);
     needed = sizeof(uint32_t) + count * sizeof(row_t);
     if (table == NULL || *size < (int32_t)needed) {
         *size = (int32_t)needed;
