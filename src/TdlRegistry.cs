@@ -92,8 +92,6 @@ namespace ShurikenSupportTool
         public static string GetTdlApplicationPath()
         {
             string tdlInstallPath = GetTdlInstallPath();
-            // GetTdlInstallPath returns "" rather than null when the key is absent, so this check
-            // does not catch a missing install, and Combine then yields just the file name.
             if (tdlInstallPath != null)
             {
                 return Path.Combine(tdlInstallPath, TDL_APP_NAME);
@@ -103,7 +101,7 @@ namespace ShurikenSupportTool
 
         public static string GetTdlInstallPath()
         {
-            return GetHKLMRegValue(HKLM_TDL_SUB_KEY, INSTALL_LOCATION_KEY, "");
+            return GetHKLMRegValue(HKLM_TDL_SUB_KEY, INSTALL_LOCATION_KEY, null);
         }
 
         public static string GetTdlLanguage()
@@ -138,8 +136,10 @@ namespace ShurikenSupportTool
             Int32 value = DEFAULT_IS_AUTO_PORT_NUMBER;
             if (IsTdlUseSettingFile() == true)
             {
-                // If parsing fails, value becomes 0, which reads as not-auto.
-                Int32.TryParse(GetTdlSettingFileValue(IS_AUTO_PORT_NUMBER_KEY, DEFAULT_IS_AUTO_PORT_NUMBER.ToString()), out value);
+                if (!Int32.TryParse(GetTdlSettingFileValue(IS_AUTO_PORT_NUMBER_KEY, DEFAULT_IS_AUTO_PORT_NUMBER.ToString()), out value))
+                {
+                    value = DEFAULT_IS_AUTO_PORT_NUMBER;
+                }
                 
             }
             else
@@ -178,11 +178,13 @@ namespace ShurikenSupportTool
 
         public static TdlLogLevel GetTdlLogLevel()
         {
-            // If parsing fails, TryParse leaves 0, which is Debug, rather than the default.
             Int32 value = -1;
             if (IsTdlUseSettingFile() == true)
             {
-                Int32.TryParse(GetTdlSettingFileValue(LOG_LEVEL, ((int)DEFAULT_LOG_LEVEL).ToString()), out value);
+                if (!Int32.TryParse(GetTdlSettingFileValue(LOG_LEVEL, ((int)DEFAULT_LOG_LEVEL).ToString()), out value))
+                {
+                    value = (int)DEFAULT_LOG_LEVEL;
+                }
             }
             else
             {
@@ -374,7 +376,10 @@ namespace ShurikenSupportTool
             if (IsTdlUseSettingFile() == true)
             {
                 Int32 portNumber = DEFAULT_H2H_PORT_NUMBER;
-                Int32.TryParse(GetTdlSettingFileValue(H2H_PORT_NUMBER_KEY, DEFAULT_H2H_PORT_NUMBER.ToString()), out portNumber);
+                if (!Int32.TryParse(GetTdlSettingFileValue(H2H_PORT_NUMBER_KEY, DEFAULT_H2H_PORT_NUMBER.ToString()), out portNumber))
+                {
+                    portNumber = DEFAULT_H2H_PORT_NUMBER;
+                }
                 return portNumber;
 
             }

@@ -48,6 +48,16 @@ namespace ShurikenSupportTool.Tests
         }
 
         [Fact]
+        public void ApplicationPathsAreNullWithoutInstallLocation()
+        {
+            Assert.Null(GetTdlApplicationPath());
+            Assert.Null(GetTdlClientApplicationPath());
+            Assert.Null(GetH2hSharerApplicationPath());
+            SetMachineValue(TdlKey, "InstallLocation", Folder);
+            Assert.Equal(Path.Combine(Folder, "H2HSharer.exe"), GetH2hSharerApplicationPath());
+        }
+
+        [Fact]
         public void TdlLogSettingsAreReadAndWrittenInHkcu()
         {
             SetUserValue(TdlKey, "_LogFile", @"C:\log\tdl.log");
@@ -144,9 +154,9 @@ namespace ShurikenSupportTool.Tests
         [Fact]
         public void BadLevelsFallBack()
         {
-            // Non-numeric text in the file parses to 0, Debug.
+            // Non-numeric text in the file gives the default, Verbose.
             UseTdlSettingFile("<Settings><_LogLevel>high</_LogLevel></Settings>");
-            Assert.Equal(TdlLogLevel.Debug, GetTdlLogLevel());
+            Assert.Equal(TdlLogLevel.Verbose, GetTdlLogLevel());
             File.Delete(TdlSettingFile);
 
             // An out-of-range number, or a string where a DWORD is read, gives Verbose.
