@@ -193,8 +193,8 @@ namespace ShurikenSupportTool
         /// <returns></returns>
         public bool Register()
         {
-            // Tdl/H2hのパス情報が取れていなかったら
-            if (TdlApplicationPath == null || H2hApplicationPath == null)
+            // Tdl/TdlClient/H2hのパス情報が取れていなかったら
+            if (TdlApplicationPath == null || TdlClientApplicationPath == null || H2hApplicationPath == null)
             {
                 return false;
             }
