@@ -21,6 +21,7 @@ namespace ShurikenSupportTool
         private const string H2H_PROCESS_NAME = "H2HSharer";
         private const string CPCP_PROCESS_NAME = "CpcpServiceHost";
         private const int CPCP_PORT_NUMBER = 3702;
+        private const uint ERROR_INSUFFICIENT_BUFFER = 122;
 
         public bool IsTdlNetworkEnabled()
         {
@@ -107,8 +108,8 @@ namespace ShurikenSupportTool
                 return true;
             }
 
-            // GetAllTcpConnections returns null when the second table query fails, and the foreach
-            // then throws NullReferenceException.
+            // GetAllTcpConnections returns null only when the table cannot be read for a reason
+            // other than its size, and the foreach then throws NullReferenceException.
             Iphlpapi.MIB_TCPROW_OWNER_PID[] list = GetAllTcpConnections();
             foreach(Iphlpapi.MIB_TCPROW_OWNER_PID info in list)
             {
@@ -283,7 +284,7 @@ namespace ShurikenSupportTool
                 processInfo.CreateNoWindow = true;
                 processInfo.UseShellExecute = false;
                 processInfo.RedirectStandardOutput = true;
-                var process = Process.Start(processInfo);
+                using (var process = Process.Start(processInfo))
                 using (var writer = new System.IO.StreamWriter(path, false))
                 {
                     // Reading the whole redirected output before exit keeps the child from
@@ -314,7 +315,7 @@ namespace ShurikenSupportTool
                 processInfo.CreateNoWindow = true;
                 processInfo.UseShellExecute = false;
                 processInfo.RedirectStandardOutput = true;
-                var process = Process.Start(processInfo);
+                using (var process = Process.Start(processInfo))
                 using (var writer = new System.IO.StreamWriter(path, false))
                 {
                     var strings = process.StandardOutput.ReadToEnd();
@@ -332,7 +333,7 @@ namespace ShurikenSupportTool
 
         /// <summary>
         /// Reads the IPv4 TCP table with the owning PID for each row, sorted, including listeners.
-        /// Returns null if the second call fails.
+        /// Returns null if a read fails for a reason other than a too small buffer.
         /// </summary>
         private Iphlpapi.MIB_TCPROW_OWNER_PID[] GetAllTcpConnections()
         {
@@ -349,9 +350,13 @@ namespace ShurikenSupportTool
             try
             {
                 // If connections are added between the two calls, the buffer can become too small;
-                // this call then fails and the method returns null, with no retry.
-                ret = Iphlpapi.GetExtendedTcpTable(buffTable, ref buffSize, true, af,
-                    Iphlpapi.TCP_TABLE_CLASS.TCP_TABLE_OWNER_PID_ALL);
+                // the call then fails with ERROR_INSUFFICIENT_BUFFER and the new size in buffSize,
+                // so the buffer grows and the table is read again.
+                while ((ret = Iphlpapi.GetExtendedTcpTable(buffTable, ref buffSize, true, af,
+                    Iphlpapi.TCP_TABLE_CLASS.TCP_TABLE_OWNER_PID_ALL)) == ERROR_INSUFFICIENT_BUFFER)
+                {
+                    buffTable = Marshal.ReAllocHGlobal(buffTable, (IntPtr)buffSize);
+                }
 
                 if (ret != 0)
                 {
