@@ -46,7 +46,7 @@ namespace ShurikenSupportTool
         /// <summary>
         /// The V3 install is checked first, so when both are present it decides the result.
         /// </summary>
-        public PensoftVer ISPensoftInstalled()
+        public PensoftVer IsPensoftInstalled()
         {
             if (PensoftAPI.IsPensoftV3Installed())
             {
@@ -95,7 +95,7 @@ namespace ShurikenSupportTool
         }
 
         /// <summary>
-        /// Unlike ISPensoftInstalled, the older install is checked first here. With neither
+        /// Unlike IsPensoftInstalled, the older install is checked first here. With neither
         /// installed, the null path throws and the result is "".
         /// </summary>
         public string GetPensoftVersion()
@@ -131,8 +131,7 @@ namespace ShurikenSupportTool
         {
             bool ret = false;
 
-            string verKey = GetAdobeReaderVersion();
-            if (verKey != null)
+            if (GetAdobeReaderVersion() != null)
             {
                 ret = true;
             }
@@ -194,7 +193,7 @@ namespace ShurikenSupportTool
             return verKey;
         }
 
-        public bool ISWordInstalled()
+        public bool IsWordInstalled()
         {
             return IsOfficeInstalled(PROG_ID_WORD_KEY);
         }
@@ -206,8 +205,7 @@ namespace ShurikenSupportTool
 
         public OfficeVer GetWordVersion()
         {
-            string wordApp = GetWordApplicationPath();
-            return GetOfficeVersion(wordApp);
+            return GetOfficeVersion(GetWordApplicationPath());
         }
 
         public bool IsExcelInstalled()
@@ -222,8 +220,7 @@ namespace ShurikenSupportTool
 
         public OfficeVer GetExcelVersion()
         {
-            string excelApp = GetExcelApplicationPath();
-            return GetOfficeVersion(excelApp);
+            return GetOfficeVersion(GetExcelApplicationPath());
         }
 
         public bool IsPptInstalled()
@@ -238,8 +235,7 @@ namespace ShurikenSupportTool
 
         public OfficeVer GetPptVersion()
         {
-            string pptApp = GetPptApplicationPath();
-            return GetOfficeVersion(pptApp);
+            return GetOfficeVersion(GetPptApplicationPath());
         }
 
         /// <summary>

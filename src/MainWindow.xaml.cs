@@ -18,10 +18,10 @@ namespace ShurikenSupportTool
         {
             InitializeComponent();
 
-            PenSoftwareResult.Text = appChecker.ISPensoftInstalled() + " " + appChecker.GetPensoftVersion();
+            PenSoftwareResult.Text = appChecker.IsPensoftInstalled() + " " + appChecker.GetPensoftVersion();
             PenMobileResult.Text = appChecker.IsPenmobileInstalled().ToString();
             AdobeReaderResult.Text = appChecker.IsAdobeReaderInstalled() + " " + appChecker.GetAdobeReaderVersion();
-            WordResult.Text = appChecker.ISWordInstalled() + " " + appChecker.GetWordVersion();
+            WordResult.Text = appChecker.IsWordInstalled() + " " + appChecker.GetWordVersion();
             ExcelResult.Text = appChecker.IsExcelInstalled() + " " + appChecker.GetExcelVersion();
             PowerPointResult.Text = appChecker.IsPptInstalled() + " " + appChecker.GetPptVersion();
 

@@ -25,14 +25,14 @@ namespace ShurikenSupportTool.Tests
         public void PenSoftwareVersionFollowsTheInstalledFile(string key, string version, string expected)
         {
             SetMachineValue(@"Software\Pensoft\" + key, "ExecutablePath", MakeFileWithVersion("pensoft.exe", version));
-            Assert.Equal(expected, checker.ISPensoftInstalled().ToString());
+            Assert.Equal(expected, checker.IsPensoftInstalled().ToString());
             Assert.Equal(version, checker.GetPensoftVersion());
         }
 
         [Fact]
         public void NoPenSoftwareAndPenMobileInstalledOrNot()
         {
-            Assert.Equal(AppChecker.PensoftVer.Nothing, checker.ISPensoftInstalled());
+            Assert.Equal(AppChecker.PensoftVer.Nothing, checker.IsPensoftInstalled());
             Assert.Equal("", checker.GetPensoftVersion());
             Assert.False(checker.IsPenmobileInstalled());
 
@@ -61,12 +61,12 @@ namespace ShurikenSupportTool.Tests
         [Fact]
         public void OfficeVersionComesFromTheLocalServerFileOfTheProgId()
         {
-            Assert.False(checker.ISWordInstalled());
+            Assert.False(checker.IsWordInstalled());
 
             RegisterOffice("Word.Application", MakeFileWithVersion("WINWORD.EXE", "16.0.4266.1001"));
             RegisterOffice("Excel.Application", MakeFileWithVersion("EXCEL.EXE", "14.0.0.0"));
             RegisterOffice("Powerpoint.Application", MakeFileWithVersion("POWERPNT.EXE", "9.0.0.0"));
-            Assert.True(checker.ISWordInstalled());
+            Assert.True(checker.IsWordInstalled());
             Assert.True(checker.IsExcelInstalled());
             Assert.True(checker.IsPptInstalled());
             Assert.Equal(AppChecker.OfficeVer.Newer2013, checker.GetWordVersion());
