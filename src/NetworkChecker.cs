@@ -25,14 +25,12 @@ namespace ShurikenSupportTool
 
         public bool IsTdlNetworkEnabled()
         {
-            string name = TdlRegistry.GetTdlNetworkIfName();
-            return IsNetworkEnabled(name);
+            return IsNetworkEnabled(TdlRegistry.GetTdlNetworkIfName());
         }
 
         public bool IsH2hNetworkEnabled()
         {
-            string name = TdlRegistry.GetH2hNetworkIfName();
-            return IsNetworkEnabled(name);
+            return IsNetworkEnabled(TdlRegistry.GetH2hNetworkIfName());
         }
 
         private bool IsNetworkEnabled(string name)
@@ -120,8 +118,7 @@ namespace ShurikenSupportTool
                     // read.
                     if (info.LocalAddress.Equals(selectedIp) && info.LocalPort == portNumber)
                     {
-                        int pid = (int) info.owningPid;
-                        Process process = Process.GetProcessById(pid);
+                        Process process = Process.GetProcessById((int)info.owningPid);
                         if (process.ProcessName.Equals(TDL_PROCESS_NAME))
                         {
                             return true;
@@ -136,8 +133,7 @@ namespace ShurikenSupportTool
                 {
                     if (info.localAddr == 0 && info.LocalPort == portNumber)
                     {
-                        int pid = (int)info.owningPid;
-                        Process process = Process.GetProcessById(pid);
+                        Process process = Process.GetProcessById((int)info.owningPid);
                         if (process.ProcessName.Equals(TDL_PROCESS_NAME))
                         {
                             return true;
@@ -174,8 +170,7 @@ namespace ShurikenSupportTool
                 {
                     if (info.LocalAddress.Equals(selectedIp) && info.LocalPort == portNumber)
                     {
-                        int pid = (int)info.owningPid;
-                        Process process = Process.GetProcessById(pid);
+                        Process process = Process.GetProcessById((int)info.owningPid);
                         if (process.ProcessName.Equals(TDL_CLIENT_PROCESS_NAME))
                         {
                             return true;
@@ -190,8 +185,7 @@ namespace ShurikenSupportTool
                 {
                     if (info.localAddr == 0 && info.LocalPort == portNumber)
                     {
-                        int pid = (int)info.owningPid;
-                        Process process = Process.GetProcessById(pid);
+                        Process process = Process.GetProcessById((int)info.owningPid);
                         if (process.ProcessName.Equals(TDL_CLIENT_PROCESS_NAME))
                         {
                             return true;
@@ -225,8 +219,7 @@ namespace ShurikenSupportTool
             {
                 if (info.LocalAddress.Equals(selectedIp) && info.LocalPort == portNumber)
                 {
-                    int pid = (int)info.owningPid;
-                    Process process = Process.GetProcessById(pid);
+                    Process process = Process.GetProcessById((int)info.owningPid);
                     if (process.ProcessName.Equals(H2H_PROCESS_NAME))
                     {
                         return true;
@@ -254,8 +247,7 @@ namespace ShurikenSupportTool
                 // the method returns true.
                 if (info.LocalAddress.Equals(selectedIp) && info.LocalPort == CPCP_PORT_NUMBER)
                 {
-                    int pid = (int)info.owningPid;
-                    Process process = Process.GetProcessById(pid);
+                    Process process = Process.GetProcessById((int)info.owningPid);
                     if (process.ProcessName.Equals(CPCP_PROCESS_NAME))
                     {
                         return true;
@@ -289,8 +281,7 @@ namespace ShurikenSupportTool
                 {
                     // Reading the whole redirected output before exit keeps the child from
                     // blocking on a full pipe buffer.
-                    var strings = process.StandardOutput.ReadToEnd();
-                    writer.Write(strings);
+                    writer.Write(process.StandardOutput.ReadToEnd());
                     writer.Flush();
                     writer.Close();
                 }
@@ -318,8 +309,7 @@ namespace ShurikenSupportTool
                 using (var process = Process.Start(processInfo))
                 using (var writer = new System.IO.StreamWriter(path, false))
                 {
-                    var strings = process.StandardOutput.ReadToEnd();
-                    writer.Write(strings);
+                    writer.Write(process.StandardOutput.ReadToEnd());
                     writer.Flush();
                     writer.Close();
                 }
@@ -337,7 +327,7 @@ namespace ShurikenSupportTool
         /// </summary>
         private Iphlpapi.MIB_TCPROW_OWNER_PID[] GetAllTcpConnections()
         {
-            Iphlpapi.MIB_TCPROW_OWNER_PID[] tTable;
+            Iphlpapi.MIB_TCPROW_OWNER_PID[] rows;
             int af = (int)AddressFamily.InterNetwork;
             int buffSize = 0;
 
@@ -367,12 +357,12 @@ namespace ShurikenSupportTool
                 // Rows start right after the 4-byte count, so for example row 0 sits at offset 4
                 // and each following row is one row size further on.
                 IntPtr rowPtr = (IntPtr)((long)buffTable + Marshal.SizeOf(tab.dwNumEntries));
-                tTable = new Iphlpapi.MIB_TCPROW_OWNER_PID[tab.dwNumEntries];
-                for (int i = 0; i < (long)tab.dwNumEntries; i++)
+                rows = new Iphlpapi.MIB_TCPROW_OWNER_PID[tab.dwNumEntries];
+                for (int i = 0; i < tab.dwNumEntries; i++)
                 {
                     Iphlpapi.MIB_TCPROW_OWNER_PID tcpRow = (Iphlpapi.MIB_TCPROW_OWNER_PID)Marshal.PtrToStructure(
                         rowPtr, typeof(Iphlpapi.MIB_TCPROW_OWNER_PID));
-                    tTable[i] = tcpRow;
+                    rows[i] = tcpRow;
                     rowPtr = (IntPtr)((long)rowPtr + Marshal.SizeOf(tcpRow));
                 }
             }
@@ -380,7 +370,7 @@ namespace ShurikenSupportTool
             {
                 Marshal.FreeHGlobal(buffTable);
             }
-            return tTable;
+            return rows;
         }
 
     }
