@@ -255,18 +255,18 @@ namespace ShurikenSupportTool
         {
             // 個々の登録が必要かどうか
             bool isDomain = TdlDomainTcpRule == null;
-            bool isPivate = TdlPrivateTcpRule == null;
+            bool isPrivate = TdlPrivateTcpRule == null;
             bool isPublic = TdlPublicTcpRule == null;
 
             // ルールの登録
-            bool ret = RegisterRule(AppType.Tdl, ProtocolType.Tcp, isDomain, isPivate, isPublic);
+            bool ret = RegisterRule(AppType.Tdl, ProtocolType.Tcp, isDomain, isPrivate, isPublic);
 
             // 既にルールが登録されていたら、ルールを有効化する
             if (!isDomain)
             {
                 ret &= AllowRule(ref TdlDomainTcpRule);
             }
-            if (!isPivate)
+            if (!isPrivate)
             {
                 ret &= AllowRule(ref TdlPrivateTcpRule);
             }
@@ -290,18 +290,18 @@ namespace ShurikenSupportTool
         {
             // 個々の登録が必要かどうか
             bool isDomain = TdlDomainUdpRule == null;
-            bool isPivate = TdlPrivateUdpRule == null;
+            bool isPrivate = TdlPrivateUdpRule == null;
             bool isPublic = TdlPublicUdpRule == null;
 
             // ルールの登録
-            bool ret = RegisterRule(AppType.Tdl, ProtocolType.Udp, isDomain, isPivate, isPublic);
+            bool ret = RegisterRule(AppType.Tdl, ProtocolType.Udp, isDomain, isPrivate, isPublic);
 
             // 既にルールが登録されていたら、ルールを有効化する
             if (!isDomain)
             {
                 ret &= AllowRule(ref TdlDomainUdpRule);
             }
-            if (!isPivate)
+            if (!isPrivate)
             {
                 ret &= AllowRule(ref TdlPrivateUdpRule);
             }
@@ -325,18 +325,18 @@ namespace ShurikenSupportTool
         {
             // 個々の登録が必要かどうか
             bool isDomain = TdlClientDomainTcpRule == null;
-            bool isPivate = TdlClientPrivateTcpRule == null;
+            bool isPrivate = TdlClientPrivateTcpRule == null;
             bool isPublic = TdlClientPublicTcpRule == null;
 
             // ルールの登録
-            bool ret = RegisterRule(AppType.TdlClient, ProtocolType.Tcp, isDomain, isPivate, isPublic);
+            bool ret = RegisterRule(AppType.TdlClient, ProtocolType.Tcp, isDomain, isPrivate, isPublic);
 
             // 既にルールが登録されていたら、ルールを有効化する
             if (!isDomain)
             {
                 ret &= AllowRule(ref TdlClientDomainTcpRule);
             }
-            if (!isPivate)
+            if (!isPrivate)
             {
                 ret &= AllowRule(ref TdlClientPrivateTcpRule);
             }
@@ -360,16 +360,16 @@ namespace ShurikenSupportTool
         {
             // 個々の登録が必要かどうか
             bool isDomain = TdlClientDomainUdpRule == null;
-            bool isPivate = TdlClientPrivateUdpRule == null;
+            bool isPrivate = TdlClientPrivateUdpRule == null;
             bool isPublic = TdlClientPublicUdpRule == null;
 
-            bool ret = RegisterRule(AppType.TdlClient, ProtocolType.Udp, isDomain, isPivate, isPublic);
+            bool ret = RegisterRule(AppType.TdlClient, ProtocolType.Udp, isDomain, isPrivate, isPublic);
 
             if (!isDomain)
             {
                 ret &= AllowRule(ref TdlClientDomainUdpRule);
             }
-            if (!isPivate)
+            if (!isPrivate)
             {
                 ret &= AllowRule(ref TdlClientPrivateUdpRule);
             }
@@ -393,18 +393,18 @@ namespace ShurikenSupportTool
         {
             // 個々の登録が必要かどうか
             bool isDomain = H2hDomainTcpRule == null;
-            bool isPivate = H2hPrivateTcpRule == null;
+            bool isPrivate = H2hPrivateTcpRule == null;
             bool isPublic = H2hPublicTcpRule == null;
 
             // ルールの登録
-            bool ret = RegisterRule(AppType.H2h, ProtocolType.Tcp, isDomain, isPivate, isPublic);
+            bool ret = RegisterRule(AppType.H2h, ProtocolType.Tcp, isDomain, isPrivate, isPublic);
 
             // 既にルールが登録されていたら、ルールを有効化する
             if (!isDomain)
             {
                 ret &= AllowRule(ref H2hDomainTcpRule);
             }
-            if (!isPivate)
+            if (!isPrivate)
             {
                 ret &= AllowRule(ref H2hPrivateTcpRule);
             }
@@ -428,18 +428,18 @@ namespace ShurikenSupportTool
         {
             // 個々の登録が必要かどうか
             bool isDomain = H2hDomainUdpRule == null;
-            bool isPivate = H2hPrivateUdpRule == null;
+            bool isPrivate = H2hPrivateUdpRule == null;
             bool isPublic = H2hPublicUdpRule == null;
 
             // ルールの登録
-            bool ret = RegisterRule(AppType.H2h, ProtocolType.Udp, isDomain, isPivate, isPublic);
+            bool ret = RegisterRule(AppType.H2h, ProtocolType.Udp, isDomain, isPrivate, isPublic);
 
             // 既にルールが登録されていたら、ルールを有効化する
             if (!isDomain)
             {
                 ret &= AllowRule(ref H2hDomainUdpRule);
             }
-            if (!isPivate)
+            if (!isPrivate)
             {
                 ret &= AllowRule(ref H2hPrivateUdpRule);
             }
@@ -463,11 +463,9 @@ namespace ShurikenSupportTool
             try
             {
                 // ファイアーウォールのルールを取得
-                NetFwTypeLib.INetFwRules fwRules;
                 NetFwTypeLib.INetFwPolicy2 fwPolicy2 = (NetFwTypeLib.INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
-                fwRules = fwPolicy2.Rules;
 
-                foreach (object obj in fwRules)
+                foreach (object obj in fwPolicy2.Rules)
                 {
                     NetFwTypeLib.INetFwRule rule = obj as NetFwTypeLib.INetFwRule;
                     // Outbound rules are ignored, since only inbound traffic needs allowing.
@@ -476,15 +474,14 @@ namespace ShurikenSupportTool
                         // TDL
                         if (string.Compare(TdlApplicationPath, rule.ApplicationName, true) == 0)
                         {
-                            // 6 and 17 are the IP protocol numbers for TCP and UDP; rules for any
-                            // other protocol are skipped.
-                            if (rule.Protocol == 6)        // ProtocolがTCPのルールかどうか
+                            // Rules for any protocol other than TCP and UDP are skipped.
+                            if (rule.Protocol == (int)NetFwTypeLib.NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP)        // ProtocolがTCPのルールかどうか
                             {
                                 // Profile bits: 1 is Domain, 2 is Private, 4 is Public. For
                                 // example Profiles = 5 fills the Domain and Public slots.
-                                int domain = (rule.Profiles & 1);
-                                int @public = (rule.Profiles & 4);
-                                int @private = (rule.Profiles & 2);
+                                int domain = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN);
+                                int @public = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC);
+                                int @private = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE);
 
                                 if (domain > 0)
                                 {
@@ -499,11 +496,11 @@ namespace ShurikenSupportTool
                                     TdlPrivateTcpRule = rule;
                                 }
                             }
-                            else if (rule.Protocol == 17) // ProtocolがUDPのルールかどうか
+                            else if (rule.Protocol == (int)NetFwTypeLib.NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_UDP) // ProtocolがUDPのルールかどうか
                             {
-                                int domain = (rule.Profiles & 1);
-                                int @public = (rule.Profiles & 4);
-                                int @private = (rule.Profiles & 2);
+                                int domain = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN);
+                                int @public = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC);
+                                int @private = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE);
 
                                 if (domain > 0)
                                 {
@@ -523,11 +520,11 @@ namespace ShurikenSupportTool
                         // TDLClient
                         if (string.Compare(TdlClientApplicationPath, rule.ApplicationName, true) == 0)
                         {
-                            if (rule.Protocol == 6)        // ProtocolがTCPのルールかどうか
+                            if (rule.Protocol == (int)NetFwTypeLib.NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP)        // ProtocolがTCPのルールかどうか
                             {
-                                int domain = (rule.Profiles & 1);
-                                int @public = (rule.Profiles & 4);
-                                int @private = (rule.Profiles & 2);
+                                int domain = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN);
+                                int @public = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC);
+                                int @private = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE);
 
                                 if (domain > 0)
                                 {
@@ -542,11 +539,11 @@ namespace ShurikenSupportTool
                                     TdlClientPrivateTcpRule = rule;
                                 }
                             }
-                            else if (rule.Protocol == 17) // ProtocolがUDPのルールかどうか
+                            else if (rule.Protocol == (int)NetFwTypeLib.NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_UDP) // ProtocolがUDPのルールかどうか
                             {
-                                int domain = (rule.Profiles & 1);
-                                int @public = (rule.Profiles & 4);
-                                int @private = (rule.Profiles & 2);
+                                int domain = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN);
+                                int @public = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC);
+                                int @private = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE);
 
                                 if (domain > 0)
                                 {
@@ -566,11 +563,11 @@ namespace ShurikenSupportTool
                         // H2h
                         if (string.Compare(H2hApplicationPath, rule.ApplicationName, true) == 0)
                         {
-                            if (rule.Protocol == 6)        // ProtocolがTCPのルールかどうか
+                            if (rule.Protocol == (int)NetFwTypeLib.NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP)        // ProtocolがTCPのルールかどうか
                             {
-                                int domain = (rule.Profiles & 1);
-                                int @public = (rule.Profiles & 4);
-                                int @private = (rule.Profiles & 2);
+                                int domain = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN);
+                                int @public = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC);
+                                int @private = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE);
 
                                 if (domain > 0)
                                 {
@@ -585,11 +582,11 @@ namespace ShurikenSupportTool
                                     H2hPrivateTcpRule = rule;
                                 }
                             }
-                            else if (rule.Protocol == 17) // ProtocolがUDPのルールかどうか
+                            else if (rule.Protocol == (int)NetFwTypeLib.NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_UDP) // ProtocolがUDPのルールかどうか
                             {
-                                int domain = (rule.Profiles & 1);
-                                int @public = (rule.Profiles & 4);
-                                int @private = (rule.Profiles & 2);
+                                int domain = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN);
+                                int @public = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC);
+                                int @private = (rule.Profiles & (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE);
 
                                 if (domain > 0)
                                 {
@@ -668,15 +665,15 @@ namespace ShurikenSupportTool
                 int profiles = 0;
                 if (isRegisterDomain)
                 {
-                    profiles |= 1;
+                    profiles |= (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN;
                 }
                 if (isRegisterPrivate)
                 {
-                    profiles |= 2;
+                    profiles |= (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE;
                 }
                 if (isRegisterPublic)
                 {
-                    profiles |= 4;
+                    profiles |= (int)NetFwTypeLib.NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC;
                 }
                 fwRule.Profiles = profiles;
 
