@@ -680,14 +680,14 @@ namespace ShurikenSupportTool
                     else
                     {
                         // For example, "Settings/_LogLevel" gives the new element "_LogLevel"
-                        // under "Settings". If the parent is missing, node2 is null, the exception
-                        // is caught and the result is false with the file left unsaved.
+                        // under "Settings". If the parent is missing, parentNode is null, the
+                        // exception is caught and the result is false with the file left unsaved.
                         int index = key.LastIndexOf("/");
                         XmlElement element = doc.CreateElement(key.Substring(index + 1));
                         element.InnerText = value;
-                        string elemXPath = key.Substring(0, index);
-                        XmlNode node2 = doc.SelectSingleNode(elemXPath);
-                        node2.AppendChild(element);
+                        string parentXPath = key.Substring(0, index);
+                        XmlNode parentNode = doc.SelectSingleNode(parentXPath);
+                        parentNode.AppendChild(element);
                     }
                     doc.Save(path);
                     result = true;
