@@ -73,7 +73,7 @@ namespace ShurikenSupportTool
                 H2hApplicationPath = H2hApplicationPath.Substring(0, 1).ToUpper() + H2hApplicationPath.Substring(1).ToLower();
 
                 // Firewallのルールを取得
-                SetFirewallRule();
+                LoadFirewallRules();
             }
         }
         #endregion
@@ -458,7 +458,7 @@ namespace ShurikenSupportTool
         /// <summary>
         /// 登録されているファイヤーウォールルールの取得
         /// </summary>
-        private void SetFirewallRule()
+        private void LoadFirewallRules()
         {
             try
             {
